@@ -1,0 +1,87 @@
+using UnityEngine;
+
+
+/**
+ * Class to hold static Utility Methods for Movement Logic
+*/
+public static class GameUtils {
+    public static Vector2 GetInput() {
+        float moveVertical = Input.GetAxisRaw("Horizontal");
+        float moveHorizontal = Input.GetAxisRaw("Vertical");
+        return new Vector2(moveVertical, moveHorizontal);
+    }
+
+    public static bool isRandomChance(int chance) {
+        int roll = UnityEngine.Random.Range(1, 101);
+        if (roll > chance) {
+            return false;
+        } else {
+            return true;
+        }
+    }
+
+    public static Vector2 GetDirectionToMouse(Transform source) {
+        Vector2 mousePosition = Camera.main.ScreenToWorldPoint(Input.mousePosition);
+        Vector2 vToMouse = (mousePosition - (Vector2)source.position);
+        Vector2 dir = vToMouse.normalized;
+        return dir;
+    }
+
+    public static Vector2 GetDirectionToMouse(Transform source, Vector2 offset)
+    {
+        Vector2 mousePosition = Camera.main.ScreenToWorldPoint(Input.mousePosition);
+        Vector2 vToMouse = (mousePosition - (Vector2)source.position - offset);
+        Vector2 dir = vToMouse.normalized;
+        return dir;
+    }
+
+    public static Vector2 GetPositionOfMouse()
+    {
+        return Camera.main.ScreenToWorldPoint(Input.mousePosition);
+    }
+
+    public static GameObject FindClosestPlayer(Transform mytransform) {
+        var players = GameObject.FindGameObjectsWithTag("Player");
+        GameObject closest = null;
+        float distance = Mathf.Infinity;
+        Vector3 position = mytransform.position; //start value won't matter because that's how Infinity works
+        foreach (GameObject go in players) {
+            Vector3 diff = go.transform.position - position;
+            float curDistance = diff.sqrMagnitude;
+            if (curDistance < distance) {
+                closest = go;
+                distance = curDistance;
+            }
+        }
+        return closest;
+    }
+
+    internal static GameObject FindClosestPlayerExcluding(Transform mytransform, GameObject playerTarget) {
+        Debug.LogFormat("Finding nearest player for  {0} excluding GO, {1}", mytransform.gameObject.GetInstanceID(), playerTarget.GetInstanceID());
+        var players = GameObject.FindGameObjectsWithTag("Player");
+        GameObject closest = null;
+        float distance = Mathf.Infinity;
+        Vector3 position = mytransform.position; //start value won't matter because that's how Infinity works
+        foreach (GameObject currentPlayerGO in players) {
+            if (currentPlayerGO != playerTarget) {
+                Vector3 diff = currentPlayerGO.transform.position - position;
+                float curDistance = diff.sqrMagnitude;
+                if (curDistance < distance) {
+                    closest = currentPlayerGO;
+                    distance = curDistance;
+                }
+            }
+        }
+        return closest;
+    }
+
+    internal static GameObject[] FindPlayerSpawns() {
+        var spawns = GameObject.FindGameObjectsWithTag("PlayerRespawn");
+        return spawns;
+    }
+
+    internal static GameObject FindWaveSpawn() {
+        var spawn = GameObject.FindGameObjectWithTag("WaveSpawn");
+        return spawn;
+    }
+}
