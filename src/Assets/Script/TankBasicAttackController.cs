@@ -240,7 +240,7 @@ public class TankBasicAttackController : NetworkBehaviour
     void SetProjectileComponentValues(float xdir, float ydir, bool isLocal, float angleOffset, TankRangeFallOffProjectile bpp)
     {
         SetProjectileDir(xdir, ydir, angleOffset, ref bpp);
-        bpp.NetworkownerNetId = this.netId;
+        bpp.ownerNetId = this.netId;
         bpp.isLocalSpawn = isLocal;
     }
 
@@ -258,13 +258,13 @@ public class TankBasicAttackController : NetworkBehaviour
         if (angleOffset != 0f)
         {
             Vector2 projPosAdj = Vector2Extension.Rotate(new Vector2(xdir, ydir), angleOffset);
-            bpp.NetworkxDir = (projPosAdj.x * attackProjSpeed) + moveSpeedXdir;
-            bpp.NetworkyDir = (projPosAdj.y * attackProjSpeed) + moveSpeedYdir;
+            bpp.xDir = (projPosAdj.x * attackProjSpeed) + moveSpeedXdir;
+            bpp.yDir = (projPosAdj.y * attackProjSpeed) + moveSpeedYdir;
         }
         else
         {
-            bpp.NetworkxDir = (xdir * attackProjSpeed) + moveSpeedXdir;
-            bpp.NetworkyDir = (ydir * attackProjSpeed) + moveSpeedYdir;
+            bpp.xDir = (xdir * attackProjSpeed) + moveSpeedXdir;
+            bpp.yDir = (ydir * attackProjSpeed) + moveSpeedYdir;
         }
     }
 

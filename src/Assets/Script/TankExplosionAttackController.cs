@@ -205,7 +205,7 @@ public class TankExplosionAttackController : NetworkBehaviour
 
     void SetProjectileComponentValues(bool isLocal, TankExplosionProjectile bulletComp)
     {
-        bulletComp.NetworkownerNetId = this.netId;
+        bulletComp.ownerNetId = this.netId;
         bulletComp.isLocalSpawn = isLocal;
     }
 

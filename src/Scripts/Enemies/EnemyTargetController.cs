@@ -78,6 +78,12 @@ public class EnemyTargetController : NetworkBehaviour
 	}
 
 	[Server]
+	internal float GetDistanceToTarget()
+	{
+		return GetHeadingToTarget().magnitude;
+	}
+
+	[Server]
 	internal Vector2 GetNormalizedHeadingToTarget()
 	{
 		if (target == null)

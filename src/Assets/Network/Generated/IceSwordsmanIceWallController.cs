@@ -149,7 +149,7 @@ public class IceSwordsmanIceWallController : NetworkBehaviour
 
     private void SetProjectileComponentValues(IceSwordsmanIceWall bpp)
     {
-        bpp.NetworkownerNetId = netId;
+        bpp.ownerNetId = netId;
     }
 
     #endregion

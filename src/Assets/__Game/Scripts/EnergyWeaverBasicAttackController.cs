@@ -88,7 +88,7 @@ public class EnergyWeaverBasicAttackController : NetworkBehaviour
 
                 AnimateAttackAndSetFace(1, normalizedDirToMouse.x);
                 CreateProjectileLocal(normalizedDirToMouse.x, normalizedDirToMouse.y);
-                CallCmdCreateProjectileServer(normalizedDirToMouse.x, normalizedDirToMouse.y, Network.time);
+                CmdCreateProjectileServer(normalizedDirToMouse.x, normalizedDirToMouse.y, Network.time);
             }
         }
     }
@@ -131,7 +131,7 @@ public class EnergyWeaverBasicAttackController : NetworkBehaviour
         {
             AnimateAttackAndSetFace(1, xdir);
         }
-        CallRpcAnimateOnClient(1, xdir);
+        RpcAnimateOnClient(1, xdir);
         CreateProjectileNetSpawn(xdir, ydir, 0);
     }
 
@@ -218,7 +218,7 @@ public class EnergyWeaverBasicAttackController : NetworkBehaviour
     private void SetProjectileComponentValues(float xdir, float ydir, bool isLocal, float angleOffset, BasicPlayerProjectile bpp)
     {
         SetProjectileDir(xdir, ydir, angleOffset, ref bpp);
-        bpp.NetworkownerNetId = netId;
+        bpp.ownerNetId = netId;
         bpp.isLocalSpawn = isLocal;
     }
 
@@ -235,13 +235,13 @@ public class EnergyWeaverBasicAttackController : NetworkBehaviour
         {
             Vector2 offset = new Vector2(xdir, ydir);
             offset = offset.Rotate(angleOffset);
-            bpp.NetworkxDir = offset.x * attackProjSpeed + additionalX;
-            bpp.NetworkyDir = offset.y * attackProjSpeed + additionalY;
+            bpp.xDir = offset.x * attackProjSpeed + additionalX;
+            bpp.yDir = offset.y * attackProjSpeed + additionalY;
         }
         else
         {
-            bpp.NetworkxDir = (xdir * attackProjSpeed) + additionalX;
-            bpp.NetworkyDir = (ydir * attackProjSpeed) + additionalY;
+            bpp.xDir = (xdir * attackProjSpeed) + additionalX;
+            bpp.yDir = (ydir * attackProjSpeed) + additionalY;
         }
     }
 

@@ -31,26 +31,26 @@ public class WaveTrigger : NetworkBehaviour
     // Use this for initialization
     void Start ()
     {
-        NetworknextWaveStartTimer = 0;
+        nextWaveStartTimer = 0;
 
         GameObject canvasGameObject = nextWaveStatusBar.gameObject.transform.parent.gameObject;
         progressBarCanvas = canvasGameObject.GetComponent<Canvas>();
 
-        NetworknumPlayersInCollider = 0;
+        numPlayersInCollider = 0;
         waveTriggerRenderer = GetComponent<SpriteRenderer>();
         waveTriggerCollider = GetComponent<Collider2D>();
         nextWaveStatusBar.sizeDelta = new Vector2(nextWaveStartTimer/nextWaveStartTime*100, nextWaveStatusBar.sizeDelta.y);
 
         if (isServer)
         {
-            NetworkshowWaveTriggerActivator = true;
+            showWaveTriggerActivator = true;
             StartCoroutine(UpdateNextWaveSpawnTimer(updateBarTickTime));
         }
     }
 
     public void OnNumChanged(int numPlayersInCollider)
     {
-        NetworknumPlayersInCollider = numPlayersInCollider;
+        this.numPlayersInCollider = numPlayersInCollider;
     }
 
     private void OnTriggerEnter2D(Collider2D collision)
@@ -61,7 +61,7 @@ public class WaveTrigger : NetworkBehaviour
             collision.GetComponent<Rigidbody2D>().isKinematic = true;
             if(isServer)
             {
-                NetworknumPlayersInCollider = numPlayersInCollider + 1;
+                numPlayersInCollider = numPlayersInCollider + 1;
             }
         }
     }
@@ -74,7 +74,7 @@ public class WaveTrigger : NetworkBehaviour
             collision.GetComponent<Rigidbody2D>().isKinematic = false;
             if (isServer)
             {
-                NetworknumPlayersInCollider = numPlayersInCollider - 1;
+                numPlayersInCollider = numPlayersInCollider - 1;
             }
         }
     }
@@ -90,24 +90,24 @@ public class WaveTrigger : NetworkBehaviour
                 //first time getting touched
                 if (nextWaveStartTimer == 0)
                 {
-                    NetworknextWaveStartTimer = nextWaveStartTimer + 0.01f;
+                    nextWaveStartTimer = nextWaveStartTimer + 0.01f;
                     lastProcessedTime = Time.realtimeSinceStartup;
                 }
 
                 if(waveTriggerCollider.enabled)
                 {
-                    NetworknextWaveStartTimer = nextWaveStartTimer + (Time.realtimeSinceStartup - lastProcessedTime);
+                    nextWaveStartTimer = nextWaveStartTimer + (Time.realtimeSinceStartup - lastProcessedTime);
                 }
                 //interrupted
                 else
                 {
-                    NetworknextWaveStartTimer = 0;
-                    NetworknumPlayersInCollider = 0;
+                    nextWaveStartTimer = 0;
+                    numPlayersInCollider = 0;
                 }
 
                 if (nextWaveStartTimer >= nextWaveStartTime)
                 {
-                    NetworknextWaveStartTimer = 0;
+                    nextWaveStartTimer = 0;
                     //send message to spawn wave!
                     GameObject.Find("EnemySpawner").GetComponent<EnemySpawner>().SpawnEnemies();
                 }
@@ -118,7 +118,7 @@ public class WaveTrigger : NetworkBehaviour
             }
             else
             {
-                NetworknextWaveStartTimer = 0;
+                nextWaveStartTimer = 0;
                 nextWaveStatusBar.sizeDelta = new Vector2(0, nextWaveStatusBar.sizeDelta.y);
             }
         }
@@ -127,7 +127,7 @@ public class WaveTrigger : NetworkBehaviour
     //called when showWaveTriggerActivator is updated
     void OnChangeShowActivator(bool showWaveTriggerActivator)
     {
-        NetworkshowWaveTriggerActivator = showWaveTriggerActivator;
+        this.showWaveTriggerActivator = showWaveTriggerActivator;
         if (showWaveTriggerActivator)
         {
             EnableNextWaveActivator();
@@ -141,7 +141,7 @@ public class WaveTrigger : NetworkBehaviour
     //called when nextWaveStartTimer is updated
     void OnChangeNextWaveStartTimer(float nextWaveStartTimer)
     {
-        NetworknextWaveStartTimer = nextWaveStartTimer;
+        this.nextWaveStartTimer = nextWaveStartTimer;
         //update UI bar
         nextWaveStatusBar.sizeDelta = new Vector2(nextWaveStartTimer / nextWaveStartTime * 100, nextWaveStatusBar.sizeDelta.y);
     }
@@ -151,8 +151,8 @@ public class WaveTrigger : NetworkBehaviour
         progressBarCanvas.enabled = false;
         waveTriggerRenderer.enabled = false;
         waveTriggerCollider.enabled = false;
-        NetworknextWaveStartTimer = 0;
-        NetworknumPlayersInCollider = 0;
+        nextWaveStartTimer = 0;
+        numPlayersInCollider = 0;
     }
 
     void EnableNextWaveActivator()

@@ -149,7 +149,7 @@ public class IceSwordsmanIceAreaController : NetworkBehaviour
 
     private void SetProjectileComponentValues(IceSwordsmanIceArea bpp)
     {
-        bpp.NetworkownerNetId = netId;
+        bpp.ownerNetId = netId;
     }
 
     #endregion

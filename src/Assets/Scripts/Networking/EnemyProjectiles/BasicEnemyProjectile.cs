@@ -100,7 +100,7 @@ public class BasicEnemyProjectile: NetworkBehaviour
         this.ourRb.velocity = velocity;
     }
     
-    private static void GetFlasherAndDoDamageFlash(Collider2D coll)
+    private void GetFlasherAndDoDamageFlash(Collider2D coll)
     {
         coll.transform.parent.GetComponent<SpriteFlasher>().ForceDoColorFlashCR(Color.red);
     }
