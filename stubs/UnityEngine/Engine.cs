@@ -192,16 +192,9 @@ namespace UnityEngine
 
         static void DestroyNow(Object obj)
         {
-            if (obj is GameObject go)
-            {
-                go.transform.parentTransform?.children.Remove(go.transform);
-                DestroyTree(go);
-            }
-            else if (obj is Component component)
-            {
-                component.destroyed = true;
-                component.gameObject.components.Remove(component);
-            }
+            var go = (GameObject)obj;
+            go.transform.parentTransform?.children.Remove(go.transform);
+            DestroyTree(go);
         }
 
         static void DestroyTree(GameObject go)

@@ -140,7 +140,6 @@ namespace UnityEngine
         public string tag { get; set; }
         public int layer { get; set; }
         public bool activeSelf { get; internal set; }
-        public GameObject gameObject { get { return this; } }
 
         internal bool activeInHierarchy
         {
@@ -242,7 +241,7 @@ namespace UnityEngine
 
         public GameObject gameObject { get { return go; } }
         public Transform transform { get { return go.transform; } }
-        public string tag { get { return go.tag; } set { go.tag = value; } }
+        public string tag { get { return go.tag; } }
 
         public T GetComponent<T>() { return go.GetComponent<T>(); }
 
