@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.Networking;
 using Xunit;
@@ -73,15 +72,7 @@ static class Play
 
     public static T Field<T>(object obj, string name)
     {
-        for (Type type = obj.GetType(); type != null; type = type.BaseType)
-        {
-            FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (field != null)
-            {
-                return (T)field.GetValue(obj);
-            }
-        }
-        throw new ArgumentException(name);
+        return (T)global::Arena.SerializedField(obj, name).GetValue(obj);
     }
 
     public static GameObject[] Named(string name)
