@@ -115,6 +115,11 @@ public class AbilityTests
         Play.Do("aim 1 0.7", "click 0", "wait 1");
         Assert.InRange(100 - near.currentHealth, 26, 30);
         Assert.InRange(100 - far.currentHealth, 12, 22);
+        // A shell still flying after a second, with a longer live time set, does no damage rather than healing
+        Arena.Set(Play.Hero.GetComponent<TankBasicAttackController>(), "attackLiveTime", 2f);
+        EnemyHealth beyond = Play.Enemy(0.8f, 0.7f);
+        Play.Do("aim 5 0", "click 0", "wait 2");
+        Assert.Equal(100, beyond.currentHealth);
     }
 
     [Fact]

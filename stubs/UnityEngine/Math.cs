@@ -102,6 +102,7 @@ namespace UnityEngine
 
         public static float Atan2(float y, float x) { return (float)Math.Atan2(y, x); }
         public static int Clamp(int value, int min, int max) { return Math.Clamp(value, min, max); }
+        public static float Max(float a, float b) { return Math.Max(a, b); }
     }
 
     public static class Random

@@ -74,8 +74,8 @@ public class TankBasicAttackController : NetworkBehaviour
     private PlayerMovementController ourPlayerController;
     private SpriteRenderer ourSpriteRenderer;
 
-    //Server side time of the last accepted attack command
-    private float lastServerAttackTime = float.NegativeInfinity;
+    //Server side time from which the next attack command is accepted
+    private float nextServerAttackTime;
 
     //One issue with this, if server disables and player disables at the same time, player will just be controllable
     // because enableInput will turn off then turn on
@@ -164,11 +164,10 @@ public class TankBasicAttackController : NetworkBehaviour
         {
             return;
         }
-        if (Time.time - lastServerAttackTime < attackDelay)
+        if (!GameUtils.IsServerCooldownOver(ref nextServerAttackTime, attackDelay))
         {
             return;
         }
-        lastServerAttackTime = Time.time;
 
         Vector2 direction = new Vector2(xdir, ydir).normalized;
         xdir = direction.x;

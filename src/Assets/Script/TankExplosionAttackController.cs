@@ -25,8 +25,8 @@ public class TankExplosionAttackController : NetworkBehaviour
     private PlayerMovementController ourPlayerController;
     private SpriteRenderer ourSpriteRenderer;
 
-    //Server side time of the last accepted attack command
-    private float lastServerAttackTime = float.NegativeInfinity;
+    //Server side time from which the next attack command is accepted
+    private float nextServerAttackTime;
 
     //One issue with this, if server disables and player disables at the same time, player will just be controllable
     // because enableInput will turn off then turn on
@@ -148,11 +148,10 @@ public class TankExplosionAttackController : NetworkBehaviour
     [Command]
     void CmdCreateProjectileServer(float xdir, float ydir, double networkTime)
     {
-        if (Time.time - lastServerAttackTime < attackDelay)
+        if (!GameUtils.IsServerCooldownOver(ref nextServerAttackTime, attackDelay))
         {
             return;
         }
-        lastServerAttackTime = Time.time;
 
         //Animation
         if (!isLocalPlayer)

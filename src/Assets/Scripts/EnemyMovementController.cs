@@ -37,15 +37,18 @@ public class EnemyMovementController : NetworkBehaviour
 
 	private void Start()
 	{
-		serverState = new MoveState 
-		{ 
-			xPos = transform.position.x, 
-			yPos = transform.position.y, 
-			xDest = transform.position.x, 
-			yDest = transform.position.y,
-			moveSpeed = moveSpeed,
-			moveNum = 0 
-		};
+		if (isServer)
+		{
+			serverState = new MoveState 
+			{ 
+				xPos = transform.position.x, 
+				yPos = transform.position.y, 
+				xDest = transform.position.x, 
+				yDest = transform.position.y,
+				moveSpeed = moveSpeed,
+				moveNum = 0 
+			};
+		}
 
 		InitComponents();
 

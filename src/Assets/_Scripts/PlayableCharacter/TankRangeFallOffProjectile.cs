@@ -127,7 +127,7 @@ public class TankRangeFallOffProjectile : NetworkBehaviour {
         
         float dt = Time.realtimeSinceStartup - startTime;
 
-        float mult = 1 - dt;
+        float mult = Mathf.Max(0, 1 - dt);
         EnemyHealth enemyHealth = coll.transform.parent.GetComponent<EnemyHealth>();
 
         if (enemyHealth != null) {

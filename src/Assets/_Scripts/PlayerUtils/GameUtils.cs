@@ -5,6 +5,30 @@ using UnityEngine;
  * Class to hold static Utility Methods for Movement Logic
 */
 public static class GameUtils {
+    //How much earlier than its delay a client's command may reach the server, since network delay varies between commands
+    public const float serverCommandTolerance = 0.1f;
+
+    //Server side cooldown of a client's ability command: false while it is not over, else books the next use.
+    //Booked from the last use, not from the arrival, so early arrivals still average one use per delay.
+    public static bool IsServerCooldownOver(ref float nextServerUseTime, float delay) {
+        if (Time.time < nextServerUseTime - serverCommandTolerance) {
+            return false;
+        }
+        nextServerUseTime = Mathf.Max(Time.time, nextServerUseTime) + delay;
+        return true;
+    }
+
+    //A client's attack direction as the server takes it: false when it is not a finite number, else normalized
+    public static bool NormalizeServerDirection(ref float xdir, ref float ydir) {
+        if (float.IsNaN(xdir) || float.IsNaN(ydir) || float.IsInfinity(xdir) || float.IsInfinity(ydir)) {
+            return false;
+        }
+        Vector2 direction = new Vector2(xdir, ydir).normalized;
+        xdir = direction.x;
+        ydir = direction.y;
+        return true;
+    }
+
     public static Vector2 GetInput() {
         float moveVertical = Input.GetAxisRaw("Horizontal");
         float moveHorizontal = Input.GetAxisRaw("Vertical");

@@ -22,6 +22,9 @@ public class EnergyWeaverBasicAttackController : NetworkBehaviour
 
     private SpriteRenderer ourSpriteRenderer;
 
+    //Server side time from which the next attack command is accepted
+    private float nextServerAttackTime;
+
     bool CanUse
     {
         get
@@ -127,6 +130,10 @@ public class EnergyWeaverBasicAttackController : NetworkBehaviour
     [Command] //command goes to server
     void CmdCreateProjectileServer(float xdir, float ydir, double networkTime)
     {
+        if (!GameUtils.NormalizeServerDirection(ref xdir, ref ydir) || !GameUtils.IsServerCooldownOver(ref nextServerAttackTime, attackDelay))
+        {
+            return;
+        }
         if(!isLocalPlayer)
         {
             AnimateAttackAndSetFace(1, xdir);

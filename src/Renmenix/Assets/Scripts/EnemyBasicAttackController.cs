@@ -67,7 +67,7 @@ public class EnemyBasicAttackController : NetworkBehaviour {
 		float angleOffset = Random.Range(-10.0f, 10.0f); // Range of random inaccuracy we give our projectile's angle
 				
 		// Spawn basic projectile
-        CmdCreateBasicAttack(normalisedDirection.x, normalisedDirection.y, angleOffset);
+        CreateProjectileNetSpawn(normalisedDirection.x, normalisedDirection.y, angleOffset);
     }
 
 	void CreateProjectileNetSpawn(float xdir, float ydir, float angleOffset) {

@@ -15,6 +15,9 @@ public class EnergyWeaverNullFieldController : NetworkBehaviour {
 
 	public GameObject basicAttackPrefab;
 
+	//Server side time from which the next cast command is accepted
+	private float nextServerUseTime;
+
 	// Use this for initialization
 	void Start () {
 		if(isLocalPlayer){
@@ -50,6 +53,9 @@ public class EnergyWeaverNullFieldController : NetworkBehaviour {
 	[Command]
 	private void CmdCreateProjectileServer(float xpos, float ypos){
 		// Since this is a Command, the commands is done on server/host
+		if(!GameUtils.IsServerCooldownOver(ref nextServerUseTime, abilityDelay)){
+			return;
+		}
 
 		DoServerAnimation ();
 

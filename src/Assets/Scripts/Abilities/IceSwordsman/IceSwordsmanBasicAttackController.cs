@@ -27,6 +27,8 @@ public class IceSwordsmanBasicAttackController : NetworkBehaviour {
 	private bool modifyProjVelocityBasedOnMoveSpeed = true;
 	
 	private int attackCount = 0;
+	//Server side time from which the next attack command is accepted
+	private float nextServerAttackTime;
 	public GameObject basicAttackPrefab;
 	
 	private PlayerMovementController ourPlayerController;
@@ -117,6 +119,9 @@ public class IceSwordsmanBasicAttackController : NetworkBehaviour {
 	[Command]
 	void CmdCreateTripleProjectileServer(float xdir, float ydir, double networkTime){
 		// Since this is a Command, the commands is done on server/host
+		if(!GameUtils.NormalizeServerDirection(ref xdir, ref ydir) || !GameUtils.IsServerCooldownOver(ref nextServerAttackTime, attackDelay)){
+			return;
+		}
 
 		if(!isLocalPlayer){
 			AnimateAttackAndSetFace (1, xdir);
@@ -132,6 +137,9 @@ public class IceSwordsmanBasicAttackController : NetworkBehaviour {
 	[Command]
 	void CmdCreateProjectileServer(float xdir, float ydir, double networkTime){
 		// Since this is a Command, the commands is done on server/host
+		if(!GameUtils.NormalizeServerDirection(ref xdir, ref ydir) || !GameUtils.IsServerCooldownOver(ref nextServerAttackTime, attackDelay)){
+			return;
+		}
 
 		if(!isLocalPlayer){
 			AnimateAttackAndSetFace (2, xdir);
@@ -255,7 +263,6 @@ public class IceSwordsmanBasicAttackController : NetworkBehaviour {
 		}
 	}
 
-	[Server]
 	private IEnumerator ResetCanUse(double timeDiff){
 		yield return new WaitForSeconds (attackDelay);
 		CanUse = true;
@@ -269,7 +276,6 @@ public class IceSwordsmanBasicAttackController : NetworkBehaviour {
 		StartCoroutine (ResetCanMove(timeDiff));
 	}
 
-	[Server]
 	private IEnumerator ResetCanMove(double timeDiff){
 		yield return new WaitForSeconds (moveDelay);
 		CanMove = true;

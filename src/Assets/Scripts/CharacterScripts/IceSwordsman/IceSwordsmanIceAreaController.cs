@@ -76,11 +76,10 @@ public class IceSwordsmanIceAreaController : NetworkBehaviour
         {
             return;
         }
-        if (Time.time < nextServerUseTime)
+        if (!GameUtils.IsServerCooldownOver(ref nextServerUseTime, abilityDelay))
         {
             return;
         }
-        nextServerUseTime = Time.time + abilityDelay;
 
         DoServerAnimation();
         CreateProjectileNetSpawn(xpos, ypos);

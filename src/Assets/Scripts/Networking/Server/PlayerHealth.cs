@@ -42,8 +42,11 @@ public class PlayerHealth : NetworkBehaviour
 
     private void GeneralSetup()
     {
-        this.currentHealth = maxHealth;
-        this.currentShield = maxShield;
+        if(isServer)
+        {
+            this.currentHealth = maxHealth;
+            this.currentShield = maxShield;
+        }
         GetUIGameObjects();
         movementController = this.GetComponent<PlayerMovementController>();
 
