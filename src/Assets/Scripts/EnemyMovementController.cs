@@ -20,7 +20,7 @@ public class EnemyMovementController : NetworkBehaviour
 	[SerializeField]
 	private float correctPosThereshold = 0.5f;
 
-    private EnemyTargetController targetContoller;
+    private EnemyTargetController targetController;
 
 	[SyncVar(hook = "OnServerStateChanged")]
 	private MoveState serverState;
@@ -63,7 +63,7 @@ public class EnemyMovementController : NetworkBehaviour
 		ourRB = GetComponent<Rigidbody2D>();
 		if (isServer)
 		{
-			targetContoller = GetComponent<EnemyTargetController>();
+			targetController = GetComponent<EnemyTargetController>();
 		}
 	}
 
@@ -154,7 +154,7 @@ public class EnemyMovementController : NetworkBehaviour
 
 	MoveState GetNewMoveState()
 	{
-		Transform target = targetContoller.GetTargetTransform();
+		Transform target = targetController.GetTargetTransform();
 		if (target != null && target.gameObject.activeSelf)
 		{
 			distanceToTarget = Vector3.Distance(target.position, transform.position);

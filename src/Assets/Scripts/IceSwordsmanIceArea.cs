@@ -86,13 +86,13 @@ public class IceSwordsmanIceArea : NetworkBehaviour
     [Server]
     IEnumerator DoTickServer(float waitTime) {
         while (true) {
-            foreach (int netId in gameObjIdToHealth.Keys) {
+            foreach (int gameObjId in gameObjIdToHealth.Keys) {
 				if (isServer) {
-					if (gameObjIdToHealth[netId] != null && gameObjIdToHealth[netId].isActiveAndEnabled) {
-						gameObjIdToHealth[netId].TakeDamage(damage, 0, ownerNetId);
+					if (gameObjIdToHealth[gameObjId] != null && gameObjIdToHealth[gameObjId].isActiveAndEnabled) {
+						gameObjIdToHealth[gameObjId].TakeDamage(damage, 0, ownerNetId);
 					}
 				}
-				GetFlasherAndDoDamageFlash(gameObjIdToCollider[netId]);				
+				GetFlasherAndDoDamageFlash(gameObjIdToCollider[gameObjId]);				
             }
             if (ownerInArea && ownerGameObject != null) // If the owner is still within the area of effect
             {
@@ -105,9 +105,9 @@ public class IceSwordsmanIceArea : NetworkBehaviour
 
 	IEnumerator DoTickClient(float waitTime) {
         while (true) {
-			foreach (int netId in gameObjIdToHealth.Keys) {
-				if (gameObjIdToHealth[netId] != null && gameObjIdToHealth[netId].isActiveAndEnabled) {
-					GetFlasherAndDoDamageFlash(gameObjIdToCollider[netId]);
+			foreach (int gameObjId in gameObjIdToHealth.Keys) {
+				if (gameObjIdToHealth[gameObjId] != null && gameObjIdToHealth[gameObjId].isActiveAndEnabled) {
+					GetFlasherAndDoDamageFlash(gameObjIdToCollider[gameObjId]);
 				}
 			}
             if (ownerInArea && ownerGameObject != null) // If the owner is still within the area of effect

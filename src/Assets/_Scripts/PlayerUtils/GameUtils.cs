@@ -30,9 +30,9 @@ public static class GameUtils {
     }
 
     public static Vector2 GetInput() {
-        float moveVertical = Input.GetAxisRaw("Horizontal");
-        float moveHorizontal = Input.GetAxisRaw("Vertical");
-        return new Vector2(moveVertical, moveHorizontal);
+        float moveHorizontal = Input.GetAxisRaw("Horizontal");
+        float moveVertical = Input.GetAxisRaw("Vertical");
+        return new Vector2(moveHorizontal, moveVertical);
     }
 
     public static bool isRandomChance(int chance) {

@@ -21,19 +21,19 @@ public class ChooseHeroNetworkManager : NetworkManager {
 	
 	public override void OnServerAddPlayer(NetworkConnection conn, short playerControllerId, NetworkReader extraMessageReader) {
 		NetworkMessage netMsg = extraMessageReader.ReadMessage<NetworkMessage>();
-		int count = netMsg.chosenClass;
-		if (characters == null || count < 0 || count >= characters.Length) {
-			Debug.LogError("INVALID CHOSEN CLASS: " + count);
+		int chosenClass = netMsg.chosenClass;
+		if (characters == null || chosenClass < 0 || chosenClass >= characters.Length) {
+			Debug.LogError("INVALID CHOSEN CLASS: " + chosenClass);
 			return;
 		}
 		GameObject player;
 		Transform startPos = GetStartPosition();
 
 		if (startPos != null) {
-			player = Instantiate(characters[count], startPos.position, startPos.rotation);
+			player = Instantiate(characters[chosenClass], startPos.position, startPos.rotation);
 		}
 		else {
-			player = Instantiate(characters[count], Vector3.zero, Quaternion.identity);
+			player = Instantiate(characters[chosenClass], Vector3.zero, Quaternion.identity);
 		}
 		NetworkServer.AddPlayerForConnection(conn, player, playerControllerId);
 	}

@@ -48,8 +48,8 @@ public class EnemyBasicAttackController : NetworkBehaviour {
 
     // Getting this function name right is really string sensative, using the 'Cmd' letters at the start is all you need to do to get it to work.
     [Command]
-    void CmdCreateBasicAttack(float xdir, float ydir, float angleOfflset) {
-        CreateProjectileNetSpawn(xdir, ydir, angleOfflset);
+    void CmdCreateBasicAttack(float xdir, float ydir, float angleOffset) {
+        CreateProjectileNetSpawn(xdir, ydir, angleOffset);
     }
 
     [ClientRpc]

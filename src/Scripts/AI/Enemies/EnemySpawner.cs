@@ -63,7 +63,7 @@ public class EnemySpawner : NetworkBehaviour
 
     IEnumerator SpawnEnemiesListCR(float waitTime)
     {
-        int reset = 0;
+        int prefabIndex = 0;
         int spawned = 0;
         enemiesSpawning = true;
         while (spawned < numberOfEnemies)
@@ -75,7 +75,7 @@ public class EnemySpawner : NetworkBehaviour
             Vector3 newEnemyPos = spawnPosition[spawnPos].transform.position + (Vector3)(Random.insideUnitCircle * 0.5f);
             Quaternion newEnemyRot = enemyPrefab.transform.rotation;
 
-            GameObject newEnemy = Instantiate(enemyPrefabs[reset], newEnemyPos, newEnemyRot) as GameObject;
+            GameObject newEnemy = Instantiate(enemyPrefabs[prefabIndex], newEnemyPos, newEnemyRot) as GameObject;
             NetworkServer.Spawn(newEnemy);
             spawned++;
 
@@ -84,13 +84,13 @@ public class EnemySpawner : NetworkBehaviour
                 enemiesSpawning = false;
             }
 
-            if (reset == 0)
+            if (prefabIndex == 0)
             {
-                reset = 1;
+                prefabIndex = 1;
             }
             else
             {
-                reset = 0;
+                prefabIndex = 0;
             }
         }
     }

@@ -114,7 +114,7 @@ public class PlayerHealth : NetworkBehaviour
 
     private void OnChangeShield(int shield)
     {
-        shield = CorrentShieldBounds(shield);
+        shield = CorrectShieldBounds(shield);
         UpdateUIShield();
     }
 
@@ -135,7 +135,7 @@ public class PlayerHealth : NetworkBehaviour
         }
         return health;
     }
-    private int CorrentShieldBounds(int shield)
+    private int CorrectShieldBounds(int shield)
     {
         if(shield > maxShield)
         {
