@@ -219,7 +219,7 @@ public class TankBasicAttackController : NetworkBehaviour
         Vector3 xyCalc = new Vector3(awayFromPlayerCreateOffset * xdiradj, awayFromPlayerCreateOffset * ydiradj);
 
         // Create the Bullet from the Bullet Prefab
-        var bullet = (GameObject)Instantiate(
+        var bullet = Instantiate(
             basicAttackPrefab,
             transform.position + yOffset + xyCalc,
             projRot);

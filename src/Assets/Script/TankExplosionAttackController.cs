@@ -185,7 +185,7 @@ public class TankExplosionAttackController : NetworkBehaviour
         Quaternion projRot = basicAttackPrefab.transform.rotation;
 
         // Create the Bullet from the Bullet Prefab
-        var bullet = (GameObject)Instantiate(
+        var bullet = Instantiate(
             basicAttackPrefab,
             transform.position,
             projRot);

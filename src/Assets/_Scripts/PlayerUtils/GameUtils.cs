@@ -100,12 +100,10 @@ public static class GameUtils {
     }
 
     internal static GameObject[] FindPlayerSpawns() {
-        var spawns = GameObject.FindGameObjectsWithTag("PlayerRespawn");
-        return spawns;
+        return GameObject.FindGameObjectsWithTag("PlayerRespawn");
     }
 
     internal static GameObject FindWaveSpawn() {
-        var spawn = GameObject.FindGameObjectWithTag("WaveSpawn");
-        return spawn;
+        return GameObject.FindGameObjectWithTag("WaveSpawn");
     }
 }

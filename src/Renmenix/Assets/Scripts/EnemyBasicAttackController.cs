@@ -75,10 +75,10 @@ public class EnemyBasicAttackController : NetworkBehaviour {
         float angle;
         
         if (rotateProjToFaceTarget) {
-            angle = Mathf.Atan2(ydir, xdir) * 180f/ Mathf.PI;
+            angle = Mathf.Atan2(ydir, xdir) * Mathf.Rad2Deg;
             rotationQuat = Quaternion.AngleAxis(angle, Vector3.forward);
         }
-        GameObject basicProjectile = Instantiate(basicAttackPrefab, transform.position + new Vector3(0.0f, 0.50f, 0.0f), rotationQuat) as GameObject;
+        GameObject basicProjectile = Instantiate(basicAttackPrefab, transform.position + new Vector3(0.0f, 0.50f, 0.0f), rotationQuat);
 		BasicEnemyProjectile bpp = basicProjectile.GetComponent<BasicEnemyProjectile>();
 		// Set projectile direction
 		SetProjectileDir(xdir, ydir, angleOffset, ref bpp);

@@ -49,7 +49,7 @@ public class EnemySpawner : NetworkBehaviour
             Vector3 newEnemyPos = spawnPosition[spawnPos].transform.position + (Vector3)(Random.insideUnitCircle * 0.5f);
             Quaternion newEnemyRot = enemyPrefab.transform.rotation;
 
-            GameObject newEnemy = Instantiate(enemyPrefab, newEnemyPos, newEnemyRot) as GameObject;
+            GameObject newEnemy = Instantiate(enemyPrefab, newEnemyPos, newEnemyRot);
 
             NetworkServer.Spawn(newEnemy);
             spawned++;
@@ -75,7 +75,7 @@ public class EnemySpawner : NetworkBehaviour
             Vector3 newEnemyPos = spawnPosition[spawnPos].transform.position + (Vector3)(Random.insideUnitCircle * 0.5f);
             Quaternion newEnemyRot = enemyPrefab.transform.rotation;
 
-            GameObject newEnemy = Instantiate(enemyPrefabs[prefabIndex], newEnemyPos, newEnemyRot) as GameObject;
+            GameObject newEnemy = Instantiate(enemyPrefabs[prefabIndex], newEnemyPos, newEnemyRot);
             NetworkServer.Spawn(newEnemy);
             spawned++;
 

@@ -91,7 +91,7 @@ public class EnergyWeaverNullFieldController : NetworkBehaviour {
 	}
 
 	private void CreateProjectile(float xpos, float ypos){
-		GameObject bulletInstance = (GameObject)Instantiate (basicAttackPrefab, transform.position, Quaternion.identity);
+		GameObject bulletInstance = Instantiate (basicAttackPrefab, transform.position, Quaternion.identity);
 		
 		EnergyWeaverNullField bpp = bulletInstance.GetComponent<EnergyWeaverNullField> ();
 		bpp.createAsChild = true;

@@ -202,7 +202,7 @@ public class IceSwordsmanBasicAttackController : NetworkBehaviour {
 		
 		Vector3 bulletCreationOffset = new Vector3(awayFromPlayerCreateOffset * xpush, awayFromPlayerCreateOffset * ypush);
 		
-		GameObject bulletInstance = (GameObject)Instantiate (basicAttackPrefab, transform.position + yoffset + bulletCreationOffset, rotation);
+		GameObject bulletInstance = Instantiate (basicAttackPrefab, transform.position + yoffset + bulletCreationOffset, rotation);
 		
 		BasicPlayerProjectile bpp = bulletInstance.GetComponent<BasicPlayerProjectile> ();
 		

@@ -185,7 +185,7 @@ public class IceSwordsmanIceAreaController : NetworkBehaviour
             Debug.LogError("Command CmdCreateProjectileServer called on client.");
             return;
         }
-        ((IceSwordsmanIceAreaController)obj).CmdCreateProjectileServer((float)reader.ReadSingle(), (float)reader.ReadSingle());
+        ((IceSwordsmanIceAreaController)obj).CmdCreateProjectileServer(reader.ReadSingle(), reader.ReadSingle());
     }
 
     public void CallCmdCreateProjectileServer(float xpos, float ypos)
@@ -203,7 +203,7 @@ public class IceSwordsmanIceAreaController : NetworkBehaviour
 
         NetworkWriter networkWriter = new NetworkWriter();
         networkWriter.Write((short)0);
-        networkWriter.Write((short)((ushort)5));
+        networkWriter.Write((short)5);
         networkWriter.WritePackedUInt32((uint)kCmdCmdCreateProjectileServer);
         networkWriter.Write(GetComponent<NetworkIdentity>().netId);
         networkWriter.Write(xpos);
@@ -231,7 +231,7 @@ public class IceSwordsmanIceAreaController : NetworkBehaviour
 
         NetworkWriter networkWriter = new NetworkWriter();
         networkWriter.Write((short)0);
-        networkWriter.Write((short)((ushort)2));
+        networkWriter.Write((short)2);
         networkWriter.WritePackedUInt32((uint)kRpcRpcAnimateOnClient);
         networkWriter.Write(GetComponent<NetworkIdentity>().netId);
         SendRPCInternal(networkWriter, 0, "RpcAnimateOnClient");
@@ -247,8 +247,7 @@ public class IceSwordsmanIceAreaController : NetworkBehaviour
     }
     public override bool OnSerialize(NetworkWriter writer, bool forceAll)
     {
-        bool result = default;
-        return result;
+        return false;
     }
 
     public override void OnDeserialize(NetworkReader reader, bool initialState)

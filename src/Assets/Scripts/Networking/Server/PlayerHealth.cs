@@ -155,28 +155,28 @@ public class PlayerHealth : NetworkBehaviour
 
     private void UpdateUIShield()
     {
-        shieldBar.localScale = new Vector3((float)currentShield / (float)maxShield, 1, 1);
+        shieldBar.localScale = new Vector3((float)currentShield / maxShield, 1, 1);
         if(isLocalPlayer)
         {
             if(this.bigShieldBar == null)
             {
                 GetUIGameObjects();
             }
-            this.bigShieldBar.localScale = new Vector3((float)currentShield / (float)maxShield, 1, 1);
+            this.bigShieldBar.localScale = new Vector3((float)currentShield / maxShield, 1, 1);
             this.shieldText.text = string.Format("{0}/{1}", currentShield, maxShield);
         }
     }
 
     private void UpdateUIHealth()
     {
-        healthBar.localScale = new Vector3((float)currentHealth / (float)maxHealth, 1, 1);
+        healthBar.localScale = new Vector3((float)currentHealth / maxHealth, 1, 1);
         if(isLocalPlayer)
         {
             if(this.bigHealthBar == null)
             {
                 GetUIGameObjects();
             }
-            this.bigHealthBar.localScale = new Vector3((float)currentHealth / (float)maxHealth, 1, 1);
+            this.bigHealthBar.localScale = new Vector3((float)currentHealth / maxHealth, 1, 1);
             this.healthText.text = string.Format("{0}/{1}", currentHealth, maxHealth);
         }
     }
