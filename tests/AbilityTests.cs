@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.Networking;
 using Xunit;
 
-// Jobs 4-10: the heroes' abilities, played as the host's local player.
+// The heroes' abilities, played as the host's local player.
 public class AbilityTests
 {
     [Fact]

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.Networking;
 using Xunit;
 
-// Jobs 11-18: waves, spawn protection, enemy AI and health, player health, the plain damage components.
+// Waves, spawn protection, enemy AI and health, player health, the plain damage components.
 public class EnemyTests
 {
     static GameObject[] Enemies { get { return GameObject.FindGameObjectsWithTag("Enemy"); } }

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.Networking;
 using Xunit;
 
-// Jobs 1-3: choose a hero, host and leave, move.
+// Choose a hero, host and leave, move.
 public class HeroTests
 {
     [Fact]
